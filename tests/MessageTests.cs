@@ -16,12 +16,14 @@ public class MessageTests
             CultureInfo.CurrentCulture = new CultureInfo("en-US");
             Assert.Equal("Bad number", errorMsg.getMessageString(ErrorMsgInferface.WRONG_FORMAT_NUMBER));
             Assert.Equal("Confirm Delete Operation?", confirmMsg.getMessageString(ErrorMsgInferface.MSG_CONFIRM_DELETE));
+            Assert.Equal("Bad time", errorMsg.getMessageString(ErrorMsgInferface.WRONG_FORMAT_TIME));
 
             CultureInfo.CurrentCulture = new CultureInfo("ja-JP");
             Assert.Equal("数字を入力してください.", errorMsg.getMessageString(ErrorMsgInferface.WRONG_FORMAT_NUMBER));
             Assert.Equal("削除しますか？", confirmMsg.getMessageString(ErrorMsgInferface.MSG_CONFIRM_DELETE));
 
-            Assert.Null(errorMsg.getMessageString(10));
+            Assert.Equal("カーソルがパークできる項目がありません.", errorMsg.getMessageString(ErrorMsgInferface.CURSOR_CANNOT_PARK_ON_ANY_CONTROL));
+            Assert.Null(errorMsg.getMessageString(12));
             Assert.Null(confirmMsg.getMessageString(3));
             Assert.Null(errorMsg.getMessageString(-1));
             Assert.Null(confirmMsg.getMessageString(-1));

@@ -102,6 +102,8 @@ namespace browserClient
             new string[] { "Valid control input range is: ", "入力範囲: " },
             new string[] { "Bad number", "数字を入力してください." },
             new string[] { "Bad date", "日付が不正です." },
+            new string[] { "January February March April May June July August September October November December", "1月 2月 3月 4月 5月 6月 7月 8月 9月 10月 11月 12月" },
+            new string[] { "Sunday Monday Tuesday Wednesday Thursday Friday Saturday", "日曜日 月曜日 火曜日 水曜日 木曜日 金曜日 土曜日" },
             new string[] { "Bad time", "時間が不正です." },
             new string[] { "Bad logical", "論理型が不正です." },
             new string[] { "Control must be updated", "データを入力してください." },
@@ -118,7 +120,7 @@ namespace browserClient
 
         /// <summary>
         /// Same lookup as in ConfirmMsg: picks the language column, then returns null for any id
-        /// outside the ten rows.
+        /// outside the twelve rows.
         /// </summary>
         protected internal virtual string getMessageString(int msgId)
         {
