@@ -59,7 +59,6 @@ namespace browserClient
         /// </summary>
         protected internal virtual string getMessageString(int msgId)
         {
-            string getMessageString_1;
             int lang_id;
             // The language is checked on every call, so a change of the default language applies
             // to the next lookup without rebuilding anything.
@@ -77,14 +76,12 @@ namespace browserClient
                 // Any msgId outside the table, including a negative one, throws
                 // IndexOutOfRangeException here, which is caught below and turned into a null
                 // result.
-                getMessageString_1 = message_tbl[msgId][lang_id];
+                return message_tbl[msgId][lang_id];
             }
-            catch (IndexOutOfRangeException ioore)
+            catch (IndexOutOfRangeException)
             {
                 return null;
             }
-
-            return getMessageString_1;
         }
     }
 }
@@ -124,7 +121,6 @@ namespace browserClient
         /// </summary>
         protected internal virtual string getMessageString(int msgId)
         {
-            string getMessageString_1;
             int lang_id;
             if (utilStrByteMode.isLocaleDefLangJPN())
             {
@@ -137,14 +133,12 @@ namespace browserClient
 
             try
             {
-                getMessageString_1 = message_tbl[msgId][lang_id];
+                return message_tbl[msgId][lang_id];
             }
-            catch (IndexOutOfRangeException ioore)
+            catch (IndexOutOfRangeException)
             {
                 return null;
             }
-
-            return getMessageString_1;
         }
     }
 }
